@@ -407,7 +407,7 @@ namespace IxsaTra
                 }
 
                 //2.0.054.16
-                suppressGV = showAll && !Page.IsPostBack;
+                suppressGV = !showAll && !Page.IsPostBack;
             }
             catch (Exception ex)
             {

@@ -7,8 +7,6 @@ using System.Xml;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.WebControls;
-using Microsoft.SharePoint.WebPartPages;
-using Microsoft.SharePoint.Taxonomy;
 using Microsoft.SharePoint.Utilities;
 using System.Configuration;
 using System.Resources;

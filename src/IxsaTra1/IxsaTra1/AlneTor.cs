@@ -10,10 +10,7 @@ using System.Security.Cryptography;
 
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
-using Microsoft.SharePoint.WebPartPages;
-using Microsoft.SharePoint.Security;
 using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.Taxonomy;
 
 using IxsaTra;
 namespace IxsaTra

@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
-using Microsoft.SharePoint.WebPartPages;
 
 namespace IxsaTra
 {

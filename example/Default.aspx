@@ -1,0 +1,35 @@
+<%@ Page Language="C#" %>
+<%@ Register TagPrefix="wp" Namespace="System.Web.UI.WebControls.WebParts" Assembly="IxsaTra" %>
+<%@ Register TagPrefix="ae" Namespace="IxsaTra" Assembly="IxsaTra" %>
+<%-- The example site's page: it does SharePoint's part for the web part, no more. --%>
+<script runat="server">
+    // The tool pane is SharePoint's: in edit mode the page renders the part's editor parts itself.
+    protected override void OnPreRenderComplete(EventArgs e)
+    {
+        base.OnPreRenderComplete(e);
+        if (Manager.DisplayMode != WebPartManager.EditDisplayMode)
+        {
+            return;
+        }
+        System.IO.StringWriter text = new System.IO.StringWriter();
+        foreach (Control part in Directory.CreateEditorParts())
+        {
+            part.RenderControl(new HtmlTextWriter(text));
+        }
+        ToolPane.Text = "<div class='ms-ToolPaneBody'>" + text + "</div>";
+    }
+</script>
+<!DOCTYPE html>
+<html>
+<head runat="server"><title>AE Employee Directory</title></head>
+<body>
+<form id="form1" runat="server">
+<wp:WebPartManager ID="Manager" runat="server" />
+<ae:AlneTor ID="Directory" runat="server" ListName="Staff"
+    Template="Picture;Last Name;First Name;Job Title;Department;Office;E-Mail;#Work Phone"
+    HeaderText="Staff directory: [NbrRows] people" SearchFilter="Last Name;@Office" AZColumn="Last Name"
+    AlternateRowColor="#f0f4f8" ExportEnabled="true" PrintButton="true" />
+<asp:Literal ID="ToolPane" runat="server" />
+</form>
+</body>
+</html>
