@@ -89,6 +89,12 @@ namespace IxsaTra.Tests
             return Send(query, page, "__EVENTTARGET", target, "__EVENTARGUMENT", argument).Content.ReadAsStringAsync().Result;
         }
 
+        // The target of the page's __doPostBack link with that argument, e.g. Sort$Last Name.
+        public static string Target(string page, string argument)
+        {
+            return Regex.Match(page, "__doPostBack\\(&#39;([^&]*)&#39;,&#39;" + Regex.Escape(argument) + "&#39;\\)").Groups[1].Value;
+        }
+
         // A form post with the page's fields and these ones (name, value, ...), e.g. a button's name and value.
         public string Post(string query, string page, params string[] fields)
         {
@@ -105,9 +111,10 @@ namespace IxsaTra.Tests
         public static List<List<string>> Rows(string page)
         {
             string grid = Regex.Match(page, "<table[^>]*id=\"Directory_ctl\\d+\".*?</table>", RegexOptions.Singleline).Value;
-            return Regex.Matches(grid, "<tr[^>]*>(.*?)</tr>", RegexOptions.Singleline).Cast<Match>()
-                .Where(r => r.Groups[1].Value.Contains("<td"))
-                .Select(r => Regex.Matches(r.Groups[1].Value, "<td[^>]*>(.*?)</td>", RegexOptions.Singleline).Cast<Match>()
+            grid = grid.Split(new[] { "<tr class=\"AESDpager\"" }, StringSplitOptions.None)[0];
+            return Regex.Matches(grid, "<tr([^>]*)>(.*?)</tr>", RegexOptions.Singleline).Cast<Match>()
+                .Where(r => r.Groups[2].Value.Contains("<td") && !r.Groups[1].Value.Contains("ms-gb"))
+                .Select(r => Regex.Matches(r.Groups[2].Value, "<td[^>]*>(.*?)</td>", RegexOptions.Singleline).Cast<Match>()
                     .Select(c => HttpUtility.HtmlDecode(Regex.Replace(c.Groups[1].Value, "<[^>]*>", "")).Trim()).ToList())
                 .ToList();
         }
