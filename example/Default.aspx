@@ -3,6 +3,27 @@
 <%@ Register TagPrefix="ae" Namespace="IxsaTra" Assembly="IxsaTra" %>
 <%-- The example site's page: it does SharePoint's part for the web part, no more. --%>
 <script runat="server">
+    // SharePoint connects a filter web part to the directory; here the provider hands on the
+    // query string's "connected" value.
+    class QueryStringField : System.Web.UI.WebControls.WebParts.IWebPartField
+    {
+        public System.ComponentModel.PropertyDescriptor Schema
+        {
+            get { return null; }
+        }
+
+        public void GetFieldValue(System.Web.UI.WebControls.WebParts.FieldCallback callback)
+        {
+            callback(HttpContext.Current.Request.QueryString["connected"]);
+        }
+    }
+
+    protected override void OnLoad(EventArgs e)
+    {
+        base.OnLoad(e);
+        Directory.SetConnectionInterface(new QueryStringField());
+    }
+
     // The tool pane is SharePoint's: in edit mode the page renders the part's editor parts itself.
     protected override void OnPreRenderComplete(EventArgs e)
     {
