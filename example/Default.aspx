@@ -49,7 +49,8 @@
 <ae:AlneTor ID="Directory" runat="server" ListName="Staff"
     Template="Picture;Last Name;First Name;Job Title;Department;Office;E-Mail;#Work Phone"
     HeaderText="Staff directory: [NbrRows] people" SearchFilter="Last Name;@Office" AZColumn="Last Name"
-    AlternateRowColor="#f0f4f8" ExportEnabled="true" PrintButton="true" />
+    AlternateRowColor="#f0f4f8" DefaultThumbnail="/Staff Photos/{Last Name}.png" ThumbnailHeight="48"
+    ExportEnabled="true" PrintButton="true" AddNewItem="true" />
 <asp:Literal ID="ToolPane" runat="server" />
 </form>
 </body>

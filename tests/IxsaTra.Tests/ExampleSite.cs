@@ -107,15 +107,15 @@ namespace IxsaTra.Tests
             host.WaitForExit(30000);
         }
 
-        // The texts of the grid's data cells, a row a list, in page order.
-        public static List<List<string>> Rows(string page)
+        // The texts of the grid's data cells (or their HTML), a row a list, in page order.
+        public static List<List<string>> Rows(string page, bool html = false)
         {
             string grid = Regex.Match(page, "<table[^>]*id=\"Directory_ctl\\d+\".*?</table>", RegexOptions.Singleline).Value;
             grid = grid.Split(new[] { "<tr class=\"AESDpager\"" }, StringSplitOptions.None)[0];
             return Regex.Matches(grid, "<tr([^>]*)>(.*?)</tr>", RegexOptions.Singleline).Cast<Match>()
                 .Where(r => r.Groups[2].Value.Contains("<td") && !r.Groups[1].Value.Contains("ms-gb"))
                 .Select(r => Regex.Matches(r.Groups[2].Value, "<td[^>]*>(.*?)</td>", RegexOptions.Singleline).Cast<Match>()
-                    .Select(c => HttpUtility.HtmlDecode(Regex.Replace(c.Groups[1].Value, "<[^>]*>", "")).Trim()).ToList())
+                    .Select(c => html ? c.Groups[1].Value : HttpUtility.HtmlDecode(Regex.Replace(c.Groups[1].Value, "<[^>]*>", "")).Trim()).ToList())
                 .ToList();
         }
 
