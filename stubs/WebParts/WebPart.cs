@@ -1,6 +1,8 @@
 // Stand-in for ASP.NET's WebPart, compiled into IxsaTra.dll: Mono's own cannot host the part
 // (its Direction throws, its Controls are not in the page's tree, SetPersonalizationDirty throws).
 // Only what the web part calls.
+using System.Threading;
+
 namespace System.Web.UI.WebControls.WebParts
 {
     public class WebPart : Panel, INamingContainer
@@ -20,6 +22,23 @@ namespace System.Web.UI.WebControls.WebParts
             {
                 EnsureChildControls();
                 return base.Controls;
+            }
+        }
+
+        protected override void OnInit(EventArgs e)
+        {
+            base.OnInit(e);
+            Page.PreRenderComplete += EndIfEnded;
+        }
+
+        // Mono does not always raise Response.End's abort again at the end of the catch block that
+        // caught it (the part ends its downloads inside its own try/catch): end the request here, so that
+        // the page does not render after the file.
+        private void EndIfEnded(object sender, EventArgs e)
+        {
+            if ((Thread.CurrentThread.ThreadState & ThreadState.AbortRequested) != 0)
+            {
+                Page.Response.End();
             }
         }
 

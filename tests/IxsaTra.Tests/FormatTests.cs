@@ -67,11 +67,11 @@ namespace IxsaTra.Tests
         [Fact]
         public void DetailViewLinksOpenWhatTheSettingSays()
         {
-            string page = site.Get("DetailViews.aspx");
+            string page = site.Get("Settings.aspx");
             Assert.Contains("showModalDialog({url:'http://127.0.0.1:", page);
             Assert.Contains("/Lists/Staff/EditForm.aspx?ID=1', title:'Edit', dialogReturnValueCallback:function(dialogResult){SP.UI.ModalDialog.RefreshPage(dialogResult)}})}tdql1();\" href='#'>Adams</a>", page);
             Assert.Contains("/_layouts/AEDetailViewWebpart/AEDetailView.aspx?AEDVList=Staff&AEDVId=1&AEDVTemplate=Card.txt', title:'Details'})}tdql1();\" href=\"#\">Adams</a>", page);
-            Assert.Contains("<td style=\"white-space:nowrap;vertical-align:middle;\"><a href='/People.aspx?id=1&list=Staff&Source=/DetailViews.aspx'>Anna</a></td>", page);
+            Assert.Contains("<td style=\"white-space:nowrap;vertical-align:middle;\"><a href='/People.aspx?id=1&list=Staff&Source=/Settings.aspx'>Anna</a></td>", page);
             Assert.Equal("Adams", Row("?template=Last Name;First Name&detailview=First Name", 1)[0]);
         }
 
