@@ -11,6 +11,7 @@
 <ae:AlneTor ID="OwnPage" runat="server" ListName="Staff" Template="Last Name;First Name" DetailView="/People.aspx^=First Name" />
 <ae:AlneTor ID="Semicolon" runat="server" ListName="Staff" Template="Last Name;First Name;Job Title" ExportEnabled="true" CSVSeparator=";" />
 <ae:AlneTor ID="Unicode" runat="server" ListName="Staff" Template="Last Name;First Name" ExportEnabled="true" CSVSeparator=",/unicode" />
+<ae:AlneTor ID="BadKey" runat="server" ListName="Staff" Template="Last Name" LicenseKey="AESD-2-x" />
 <ae:AlneTor ID="Utf8" runat="server" ListName="Staff" Template="Last Name;First Name" ExportEnabled="true" CSVSeparator=",/utf-8" />
 </form>
 </body>

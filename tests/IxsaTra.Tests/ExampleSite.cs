@@ -119,6 +119,12 @@ namespace IxsaTra.Tests
                 .ToList();
         }
 
+        // The name of the page's n-th text box.
+        public static string Box(string page, int n)
+        {
+            return Regex.Matches(page, "<input type=\"text\"[^>]*name=\"([^\"]*)\"").Cast<Match>().ElementAt(n).Groups[1].Value;
+        }
+
         // One column of the grid's rows.
         public static List<string> Column(string page, int index)
         {

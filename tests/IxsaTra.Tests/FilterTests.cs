@@ -16,11 +16,6 @@ namespace IxsaTra.Tests
             this.site = site;
         }
 
-        private static string Box(string page, int n)
-        {
-            return Regex.Matches(page, "<input type=\"text\"[^>]*name=\"([^\"]*)\"").Cast<Match>().ElementAt(n).Groups[1].Value;
-        }
-
         private static string[] Options(string page, string name)
         {
             string select = Regex.Match(page, "<select name=\"" + Regex.Escape(name) + "\".*?</select>", RegexOptions.Singleline).Value;
@@ -32,7 +27,7 @@ namespace IxsaTra.Tests
         {
             string query = "?template=Last Name;First Name&search=Last Name";
             string page = site.Get(query);
-            string box = Box(page, 0);
+            string box = ExampleSite.Box(page, 0);
             Assert.Equal(new[] { "Clark", "Garcia" }, ExampleSite.Column(site.Post(query, page, box, "AR"), 0));
             Assert.Equal(new[] { "Adams", "Adler" }, ExampleSite.Column(site.Post(query, page, box, "a*"), 0));
             Assert.Equal(new[] { "Adams" }, ExampleSite.Column(site.Post(query, page, box, "adams!"), 0));
@@ -45,11 +40,11 @@ namespace IxsaTra.Tests
         {
             string query = "?template=Last Name;First Name&search=Last Name;First Name";
             string page = site.Get(query);
-            Assert.Empty(ExampleSite.Rows(site.Post(query, page, Box(page, 0), "Adams", Box(page, 1), "Ben", "Directory$FilterButton", Search)));
-            Assert.Equal(new[] { "Adams" }, ExampleSite.Column(site.Post(query, page, Box(page, 0), "Adams", Box(page, 1), "Ann", "Directory$FilterButton", Search), 0));
+            Assert.Empty(ExampleSite.Rows(site.Post(query, page, ExampleSite.Box(page, 0), "Adams", ExampleSite.Box(page, 1), "Ben", "Directory$FilterButton", Search)));
+            Assert.Equal(new[] { "Adams" }, ExampleSite.Column(site.Post(query, page, ExampleSite.Box(page, 0), "Adams", ExampleSite.Box(page, 1), "Ann", "Directory$FilterButton", Search), 0));
             query += "/OR";
             page = site.Get(query);
-            Assert.Equal(new[] { "Adams", "Baker" }, ExampleSite.Column(site.Post(query, page, Box(page, 0), "Adams", Box(page, 1), "Ben", "Directory$FilterButton", Search), 0));
+            Assert.Equal(new[] { "Adams", "Baker" }, ExampleSite.Column(site.Post(query, page, ExampleSite.Box(page, 0), "Adams", ExampleSite.Box(page, 1), "Ben", "Directory$FilterButton", Search), 0));
         }
 
         [Fact]
@@ -65,7 +60,7 @@ namespace IxsaTra.Tests
         {
             string page = site.Get("?search=Last Name/nobutton");
             Assert.DoesNotContain("FilterButton", page);
-            Assert.Matches("<input[^>]*onchange=\"[^\"]*__doPostBack[^>]*name=\"" + Regex.Escape(Box(page, 0)) + "\"", page);
+            Assert.Matches("<input[^>]*onchange=\"[^\"]*__doPostBack[^>]*name=\"" + Regex.Escape(ExampleSite.Box(page, 0)) + "\"", page);
         }
 
         [Fact]
@@ -127,7 +122,7 @@ namespace IxsaTra.Tests
             Assert.Equal(new[] { "Davis", "Ito" }, ExampleSite.Column(site.Get(names + "$Department={filter}&connected=Finance"), 0));
             string query = names + "$Department=[Last Name]";
             string page = site.Get(query);
-            Assert.Equal(new[] { "Fischer", "Jones" }, ExampleSite.Column(site.Post(query, page, Box(page, 0), "HR", "Directory$FilterButton", Search), 0));
+            Assert.Equal(new[] { "Fischer", "Jones" }, ExampleSite.Column(site.Post(query, page, ExampleSite.Box(page, 0), "HR", "Directory$FilterButton", Search), 0));
         }
     }
 }
