@@ -42,14 +42,17 @@
 </script>
 <!DOCTYPE html>
 <html>
-<head runat="server"><title>AE Employee Directory</title></head>
+<head runat="server"><title>AE Employee Directory</title>
+<%-- SharePoint's page scripts keep this list of functions to run on load. --%>
+<script type="text/javascript">var _spBodyOnLoadFunctionNames = [];</script>
+</head>
 <body>
 <form id="form1" runat="server">
 <wp:WebPartManager ID="Manager" runat="server" />
 <ae:AlneTor ID="Directory" runat="server" ListName="Staff"
     Template="Picture;Last Name;First Name;Job Title;Department;Office;E-Mail;#Work Phone"
     HeaderText="Staff directory: [NbrRows] people" SearchFilter="Last Name;@Office" AZColumn="Last Name"
-    AlternateRowColor="#f0f4f8" DefaultThumbnail="/Staff Photos/{Last Name}.png" ThumbnailHeight="48"
+    AlternateRowColor="#f0f4f8" DefaultThumbnail="/Staff Photos/nobody.png?name={Last Name}" ThumbnailHeight="48"
     ExportEnabled="true" PrintButton="true" AddNewItem="true" />
 <asp:Literal ID="ToolPane" runat="server" />
 </form>

@@ -3,7 +3,10 @@
 <%-- A second page of the example site: the directory with settings that the query string cannot give. --%>
 <!DOCTYPE html>
 <html>
-<head runat="server"><title>AE Employee Directory: settings</title></head>
+<head runat="server"><title>AE Employee Directory: settings</title>
+<%-- SharePoint's page scripts keep this list of functions to run on load. --%>
+<script type="text/javascript">var _spBodyOnLoadFunctionNames = [];</script>
+</head>
 <body>
 <form id="form1" runat="server">
 <ae:AlneTor ID="EditPopup" runat="server" ListName="Staff" Template="Last Name;First Name" DetailView="editview/popup=Last Name" />

@@ -8,7 +8,7 @@ using System.Xml;
 
 namespace Microsoft.SharePoint
 {
-    public enum SPFieldType { Invalid, Integer, Text, Note, DateTime, Counter, Choice, Lookup, Boolean, Number, Currency, URL, Computed, Guid, MultiChoice, Calculated, File, Attachments, User }
+    public enum SPFieldType { Invalid, Text, Note, DateTime, Counter, Choice, Lookup, Number, URL, MultiChoice, Attachments, User }
 
     public static class SPBuiltInFieldId
     {
@@ -33,9 +33,9 @@ namespace Microsoft.SharePoint
 
         public string InternalName { get; private set; }
         public string Title { get; private set; }
-        public string TypeAsString { get; private set; }
+        internal string TypeAsString { get; private set; }
         public SPFieldType Type { get; private set; }
-        public Guid Id { get; private set; }
+        internal Guid Id { get; private set; }
 
         public Type FieldValueType
         {
@@ -157,13 +157,13 @@ namespace Microsoft.SharePoint
 
     public class SPFieldLookupValue
     {
-        public SPFieldLookupValue(int lookupId, string lookupValue)
+        internal SPFieldLookupValue(int lookupId, string lookupValue)
         {
             LookupId = lookupId;
             LookupValue = lookupValue;
         }
 
-        public int LookupId { get; private set; }
+        internal int LookupId { get; private set; }
         public string LookupValue { get; private set; }
 
         public override string ToString()
@@ -175,7 +175,7 @@ namespace Microsoft.SharePoint
     // A multi-value lookup as SharePoint stores it: "1;#First;#2;#Second".
     public class SPFieldLookupValueCollection : List<SPFieldLookupValue>
     {
-        public SPFieldLookupValueCollection(string fieldValue)
+        internal SPFieldLookupValueCollection(string fieldValue)
         {
             string[] parts = fieldValue.Split(new[] { ";#" }, StringSplitOptions.None);
             for (int i = 0; i + 1 < parts.Length; i += 2)

@@ -15,10 +15,10 @@ namespace Microsoft.SharePoint
 {
     public enum PAGETYPE { PAGE_DISPLAYFORM = 4, PAGE_EDITFORM = 6, PAGE_NEWFORM = 8 }
 
-    public enum SPViewScope { Default, Recursive, RecursiveAll, FilesOnly }
+    public enum SPViewScope { Default, Recursive, FilesOnly }
 
     [Flags]
-    public enum SPBasePermissions : long { ViewListItems = 1, AddListItems = 2, EditListItems = 4 }
+    public enum SPBasePermissions : long { AddListItems = 2 }
 
     public class SPList
     {
@@ -40,7 +40,7 @@ namespace Microsoft.SharePoint
 
         internal SPWeb ParentWeb { get; private set; }
         public string Title { get; private set; }
-        public Guid ID { get; private set; }
+        internal Guid ID { get; private set; }
         public int BaseTemplate { get; private set; }
         public SPFieldCollection Fields { get; private set; }
         public SPViewCollection Views { get; private set; }
@@ -129,14 +129,14 @@ namespace Microsoft.SharePoint
     {
         internal SPView(XmlElement xml)
         {
-            Title = xml.GetAttribute("Name");
+            Name = xml.GetAttribute("Name");
             Scope = xml.HasAttribute("Scope") ? (SPViewScope)Enum.Parse(typeof(SPViewScope), xml.GetAttribute("Scope")) : SPViewScope.Default;
             SchemaXml = xml.OuterXml;
             XmlNode query = xml.SelectSingleNode("Query");
             Query = query == null ? "" : query.OuterXml;
         }
 
-        public string Title { get; private set; }
+        internal string Name { get; private set; }
         public SPViewScope Scope { get; set; }
         public string SchemaXml { get; private set; }
         internal string Query { get; private set; }
@@ -155,7 +155,7 @@ namespace Microsoft.SharePoint
         {
             get
             {
-                SPView view = views.Find(v => string.Equals(v.Title, name, StringComparison.OrdinalIgnoreCase));
+                SPView view = views.Find(v => string.Equals(v.Name, name, StringComparison.OrdinalIgnoreCase));
                 if (view == null)
                 {
                     throw new ArgumentException("The view '" + name + "' does not exist.");
@@ -172,11 +172,6 @@ namespace Microsoft.SharePoint
         internal SPListItemCollection(IEnumerable<SPListItem> items)
         {
             this.items = items.ToList();
-        }
-
-        public int Count
-        {
-            get { return items.Count; }
         }
 
         public IEnumerator GetEnumerator()
@@ -207,7 +202,7 @@ namespace Microsoft.SharePoint
             ID = int.Parse(xml.GetAttribute("ID"));
         }
 
-        public int ID { get; private set; }
+        internal int ID { get; private set; }
 
         public SPFieldCollection Fields
         {
@@ -276,7 +271,7 @@ namespace Microsoft.SharePoint
 
         public string UrlPrefix { get; private set; }
 
-        public int Count
+        internal int Count
         {
             get { return files.Length; }
         }

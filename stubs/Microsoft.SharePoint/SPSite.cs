@@ -100,14 +100,14 @@ namespace Microsoft.SharePoint
 
         internal string Name { get; private set; }
 
-        public Guid ID { get; private set; }
+        internal Guid ID { get; private set; }
 
         public string Url
         {
             get { return Name == "" ? site.Url : site.Url + "/" + Name; }
         }
 
-        public string ServerRelativeUrl
+        internal string ServerRelativeUrl
         {
             get { return new Uri(Url).AbsolutePath.TrimEnd('/'); }
         }

@@ -5,8 +5,8 @@ namespace System.Web.UI.WebControls.WebParts
 {
     public class WebPartManager : Control
     {
-        public static readonly WebPartDisplayMode BrowseDisplayMode = new WebPartDisplayMode("Browse");
-        public static readonly WebPartDisplayMode EditDisplayMode = new WebPartDisplayMode("Edit");
+        public static readonly WebPartDisplayMode BrowseDisplayMode = new WebPartDisplayMode();
+        public static readonly WebPartDisplayMode EditDisplayMode = new WebPartDisplayMode();
 
         public static WebPartManager GetCurrentWebPartManager(Page page)
         {
@@ -27,11 +27,5 @@ namespace System.Web.UI.WebControls.WebParts
 
     public class WebPartDisplayMode
     {
-        public WebPartDisplayMode(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; private set; }
     }
 }

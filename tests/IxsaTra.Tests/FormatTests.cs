@@ -91,7 +91,7 @@ namespace IxsaTra.Tests
             List<List<string>> rows = ExampleSite.Rows(page, true);
             Assert.Contains("<img class=AESDimage border=0 src='http://127.0.0.1:", rows[0][0]);
             Assert.Contains("/Lists/Staff/Attachments/1/anna.png' height=30></a>", rows[0][0]);
-            Assert.Equal("<img border=0 src='/Staff Photos/Baker.png' border=0 height=30>", rows[1][0]);
+            Assert.Equal("<img border=0 src='/Staff Photos/nobody.png?name=Baker' border=0 height=30>", rows[1][0]);
             Assert.Contains("/Lists/Staff/Attachments/3/carla.pdf' target=_blank><img border=0 src='/_layouts/images/icpdf.png'></a>", rows[2][0]);
             Assert.Contains("/Lists/Staff/Attachments/5/eva.png' height=30></a>", rows[4][0]);
             Assert.Equal(200, (int)site.Send(rows[0][0].Split('\'')[1].Substring(site.Url.Length)).StatusCode);

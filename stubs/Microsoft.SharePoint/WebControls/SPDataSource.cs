@@ -7,7 +7,7 @@ using System.Web.UI;
 
 namespace Microsoft.SharePoint.WebControls
 {
-    public enum SPDataSourceMode { List, ListItem, ListOfLists, Webs, CrossList }
+    public enum SPDataSourceMode { List }
 
     public class SPDataSource : DataSourceControl
     {
