@@ -29,6 +29,17 @@ namespace IxsaTra.Tests
         }
 
         [Fact]
+        public void WithoutShowAllRowsWaitForASearch()
+        {
+            string query = "?showall=0&template=Last Name";
+            string page = site.Get(query);
+            Assert.Empty(ExampleSite.Rows(page));
+            Assert.Contains("0 records found", page);
+            page = site.Post(query, page, ExampleSite.Box(page, 0), "ad", "Directory$FilterButton", " Search ");
+            Assert.Equal(new[] { "Adams", "Adler" }, ExampleSite.Column(page, 0));
+        }
+
+        [Fact]
         public void AnUnknownListGivesTheWebPartsMessage()
         {
             string page = site.Get("?list=Nope");
