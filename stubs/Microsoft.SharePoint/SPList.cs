@@ -223,7 +223,7 @@ namespace Microsoft.SharePoint
                 switch (field.TypeAsString)
                 {
                     case "Attachments":
-                        return Attachments.Count > 0;
+                        return text == "True";
                     case "Counter":
                         return ID;
                     case "LookupMulti":

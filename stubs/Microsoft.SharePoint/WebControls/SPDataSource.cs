@@ -63,8 +63,9 @@ namespace Microsoft.SharePoint.WebControls
                 DataRow row = table.NewRow();
                 foreach (SPField field in owner.List.Fields)
                 {
-                    row[field.InternalName] = item.Text(field);
-                    row[field.Title] = item.Text(field);
+                    string text = item.Text(field);
+                    row[field.InternalName] = text;
+                    row[field.Title] = text;
                 }
                 table.Rows.Add(row);
             }
