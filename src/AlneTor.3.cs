@@ -36,7 +36,7 @@ namespace IxsaTra
             isTile = HttpContext.Current.Request.QueryString["wp"] != null;
             isSPFx = !string.IsNullOrEmpty(Page.Request.QueryString["ifr"]);
 
-            ifr = HttpContext.Current.Request.QueryString["ifr"];
+            ifr = HttpUtility.UrlEncode(HttpContext.Current.Request.QueryString["ifr"]);
 
             cssStyle = HttpContext.Current.Request.QueryString["css"];
 
@@ -239,7 +239,7 @@ namespace IxsaTra
                     if (trace) { traceLog += "<li>CurrentUser Error:" + ex.Message; }
                     userName = "";
                 }
-                pageURL = HttpContext.Current.Request.Url.PathAndQuery;
+                pageURL = HttpContext.Current.Request.Url.PathAndQuery.Replace("'", "%27");
 
                 detailView = _DetailView;
                 if (HttpContext.Current.Request.QueryString["detailview"] != null)
@@ -470,7 +470,7 @@ namespace IxsaTra
                     if (azColumn.Contains("/style="))
                     {
                         int stylePos = azColumn.IndexOf("/style=");
-                        azStyle = azColumn.Substring(stylePos + 7);
+                        azStyle = HttpUtility.HtmlAttributeEncode(azColumn.Substring(stylePos + 7));
                         azColumn = azColumn.Substring(0, stylePos);
 
                         azSep = ""; //v3.0.0
@@ -486,7 +486,7 @@ namespace IxsaTra
                     if (azColumn.Contains("/clear="))
                     {
                         int clearPos = azColumn.IndexOf("/clear=");
-                        azClear = azColumn.Substring(clearPos + 7);
+                        azClear = HttpUtility.HtmlEncode(azColumn.Substring(clearPos + 7));
                         azColumn = azColumn.Substring(0, clearPos);
                     }
                     if (string.IsNullOrEmpty(azClear))
@@ -529,10 +529,11 @@ namespace IxsaTra
                             int chkPos2 = azStyle.IndexOf(";", chkPos + 17);
                             if (chkPos2 >= 0)
                             {
-                                styleDefault = azStyle.Substring(chkPos + 17, chkPos2 - chkPos - 17);
+                                styleDefault = HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(azStyle.Substring(chkPos + 17, chkPos2 - chkPos - 17)));
                             }
                         }
                         if (trace) { traceLog += "<li>Mouseout Color=" + styleDefault; }
+                        styleHover = HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(styleHover));
                         hover = " onmouseover=\"this.style.background='" + styleHover + "';\" onmouseout=\"this.style.background='" + styleDefault + "'\"";
                         //v3.0.1
                         string activeDefault = "#FF8A00";
@@ -543,7 +544,7 @@ namespace IxsaTra
                             {
                                 if (azActiveParts[i].StartsWith("background-color:"))
                                 {
-                                    activeDefault = azActiveParts[i].Substring(17);
+                                    activeDefault = HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(azActiveParts[i].Substring(17)));
                                 }
                             }
                         }
@@ -633,7 +634,7 @@ namespace IxsaTra
                 columnPos = searchFilter.IndexOf("/style=");
                 if (columnPos > 0) //v3.0.0
                 {
-                    filterStyle = searchFilter.Substring(columnPos + 7);
+                    filterStyle = HttpUtility.HtmlAttributeEncode(searchFilter.Substring(columnPos + 7));
                     searchFilter = searchFilter.Substring(0, columnPos);
                 }
 
@@ -762,7 +763,7 @@ namespace IxsaTra
                         {
                             fColumn = fColumn.Substring(1);
                         }
-                        filterField.Text += fColumn + ":&nbsp;";
+                        filterField.Text += HttpUtility.HtmlEncode(fColumn) + ":&nbsp;";
 
                         if (!filterLabel.StartsWith("$"))
                         {
@@ -956,13 +957,13 @@ namespace IxsaTra
                                 //2.0.5
                                 if (!string.IsNullOrEmpty(resetButton))
                                 {
-                                    Controls.Add(new LiteralControl("&nbsp;<input class=\"UserButton AESDButton\" type=\"button\" onclick='resetAESDfilter()' value='" + resetButton + "' />"));
+                                    Controls.Add(new LiteralControl("&nbsp;<input class=\"UserButton AESDButton\" type=\"button\" onclick='resetAESDfilter()' value='" + HttpUtility.HtmlAttributeEncode(resetButton) + "' />"));
                                     Page.ClientScript.RegisterClientScriptResource(GetType(), "IxsaTra.reset.js"); //v2.0.007
                                 }
                                 //2.0.556
                                 if (!string.IsNullOrEmpty(refreshButton))
                                 {
-                                    Controls.Add(new LiteralControl("&nbsp;<input class=\"UserButton AESDButton\" type=\"button\" onclick='refreshAESDpage()' value='" + refreshButton + "' />"));
+                                    Controls.Add(new LiteralControl("&nbsp;<input class=\"UserButton AESDButton\" type=\"button\" onclick='refreshAESDpage()' value='" + HttpUtility.HtmlAttributeEncode(refreshButton) + "' />"));
                                 }
                                 if (_SearchFilterVertical || filterColumns > 0)
                                 {

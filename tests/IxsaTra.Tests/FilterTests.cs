@@ -77,6 +77,10 @@ namespace IxsaTra.Tests
             Assert.Single(ExampleSite.Rows(page));
             // What resetAESDfilter() does: empty the boxes and press Search.
             Assert.Equal(11, ExampleSite.Rows(site.Post(query, page, "Directory$AESDtbox0", "", "Directory$FilterButton", Search)).Count);
+            page = site.Get("?search=Last Name|Grade < 3;First Name/resetbutton=Don't filter/refreshbutton=Don't wait/style=font-family:'Segoe UI'");
+            Assert.Contains("<p class=AESDsearchbox style='font-family:&#39;Segoe UI&#39;'><span>Grade &lt; 3:&nbsp;</span>", page);
+            Assert.Contains("value='Don&#39;t filter'", page);
+            Assert.Contains("value='Don&#39;t wait'", page);
         }
 
         [Fact]

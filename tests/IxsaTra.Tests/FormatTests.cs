@@ -73,6 +73,7 @@ namespace IxsaTra.Tests
             Assert.Contains("/_layouts/AEDetailViewWebpart/AEDetailView.aspx?AEDVList=Staff&AEDVId=1&AEDVTemplate=Card.txt', title:'Details'})}tdql1();\" href=\"#\">Adams</a>", page);
             Assert.Contains("<td style=\"white-space:nowrap;vertical-align:middle;\"><a href='/People.aspx?id=1&list=Staff&Source=/Settings.aspx'>Anna</a></td>", page);
             Assert.Equal("Adams", Row("?template=Last Name;First Name&detailview=First Name", 1)[0]);
+            Assert.EndsWith("&Source=/Default.aspx?template=Last%20Name&x=O%27Brien'>Adams</a>", Row("?template=Last Name&x=O'Brien", 1)[0]);
         }
 
         [Fact]

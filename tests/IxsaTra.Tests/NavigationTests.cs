@@ -33,6 +33,14 @@ namespace IxsaTra.Tests
         }
 
         [Fact]
+        public void IndexStylesAndClearTextKeepTheirQuotes()
+        {
+            string page = site.Get(Names + "&azcolumn=Last Name/clear=Don't/style=font-family:'Segoe UI'/hoverstyle=o'red");
+            Assert.Contains("<span class=AESDazcharacter style='font-family:&#39;Segoe UI&#39;' onmouseover=\"this.style.background='o\\u0027red';\"", page);
+            Assert.Contains("&nbsp;Don&#39;t&nbsp;", page);
+        }
+
+        [Fact]
         public void AnIndexColumnEndingInBangStartsOnA()
         {
             Assert.Equal(new[] { "Adams", "Adler" }, ExampleSite.Column(site.Get(Names + "&azcolumn=Last Name!"), 0));

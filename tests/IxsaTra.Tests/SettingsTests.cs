@@ -82,9 +82,10 @@ namespace IxsaTra.Tests
             Assert.Contains("<br>Prerender early exit<br>Render early exit", debug);
             Assert.Empty(ExampleSite.Rows(debug));
             Assert.Matches("<div id=\"Directory\">\\s*</div>", site.Get("?AEdisabled=1"));
-            string frame = site.Get("?template=Last Name&ifr=5");
+            string frame = site.Get("?template=Last Name&ifr=5&x=O'Brien");
             Assert.Contains("window.parent.document.getElementById('AEIF_5').height = ifh};", frame);
             Assert.Contains("onclick=\"openItem('/_layouts/15/AEDetailView.aspx?url=http://127.0.0.1:", frame);
+            Assert.Contains("%26x=O%27Brien&hh=0');\">Adams</a>", frame);
         }
     }
 }
