@@ -4,7 +4,7 @@
 <%-- The example site's page: it does SharePoint's part for the web part, no more. --%>
 <script runat="server">
     // SharePoint connects a filter web part to the directory; here the provider hands on the
-    // query string's "connected" value.
+    // query string's "connected" value, a whole number as a number (as a list's ID field gives it).
     class QueryStringField : System.Web.UI.WebControls.WebParts.IWebPartField
     {
         public System.ComponentModel.PropertyDescriptor Schema
@@ -14,7 +14,9 @@
 
         public void GetFieldValue(System.Web.UI.WebControls.WebParts.FieldCallback callback)
         {
-            callback(HttpContext.Current.Request.QueryString["connected"]);
+            string value = HttpContext.Current.Request.QueryString["connected"];
+            int number;
+            callback(int.TryParse(value, out number) ? (object)number : value);
         }
     }
 

@@ -55,6 +55,7 @@ namespace IxsaTra
                                 if (trace) { traceLog = traceLog + "|MultiChoice added to Combo:" + ccItems[i]; }
                                 ccCombo.Items.Add(ccItems[i]);
                             }
+                            ccCombo.Items.Remove(li);
                         }
                         else
                         {

@@ -351,7 +351,7 @@ namespace IxsaTra
             traceLog += "<li>ReceiveField";
             if (objField != null && !(objField is System.DBNull))
             {
-                myFieldValue = (string)objField;
+                myFieldValue = objField.ToString();
                 traceLog += ": Value=" + myFieldValue + "<br>";
             }
 

@@ -109,9 +109,12 @@ namespace IxsaTra.Tests
             Assert.Equal(new[] { "", "HR", "Engineering" }, Options(page, "Directory$AESDDirectorycascaded1"));
             page = site.Post(query, page, "__EVENTTARGET", "Directory$AESDDirectorycascaded1", "Directory$AESDDirectorycascaded1", "HR");
             Assert.Equal(new[] { "Fischer" }, ExampleSite.Column(page, 0));
+            Assert.Equal(new[] { "Fischer" }, ExampleSite.Column(site.Post(query, page, "Directory$FilterButton", Search), 0));
             page = site.Post(query, page, "__EVENTTARGET", "Directory$AESDcombo0", "Directory$AESDcombo0", "Basel");
             Assert.Equal(new[] { "Baker", "Clark", "Ito" }, ExampleSite.Column(page, 0));
             Assert.Equal(new[] { "", "Engineering", "Sales", "Finance" }, Options(page, "Directory$AESDDirectorycascaded1"));
+            Assert.Equal(new[] { "", "German", "English", "C#", "SQL", "French", "Excel", "Azure", "Spanish", "Italian", "Japanese" },
+                Options(site.Get("?template=Last Name&search=@Office;^Skills"), "Directory$AESDDirectorycascaded1"));
         }
 
         [Fact]
@@ -124,6 +127,7 @@ namespace IxsaTra.Tests
             Assert.Equal(new[] { "Fischer", "Garcia" }, ExampleSite.Column(site.Get(names + "$Office=%er"), 0));
             Assert.Equal(new[] { "Fischer", "Garcia" }, ExampleSite.Column(site.Get(names + "$Office={o}&o=Bern"), 0));
             Assert.Equal(new[] { "Davis", "Ito" }, ExampleSite.Column(site.Get(names + "$Department={filter}&connected=Finance"), 0));
+            Assert.Equal(new[] { "Davis" }, ExampleSite.Column(site.Get(names + "$ID={filter}&connected=4"), 0));
             string query = names + "$Department=[Last Name]";
             string page = site.Get(query);
             Assert.Equal(new[] { "Fischer", "Jones" }, ExampleSite.Column(site.Post(query, page, ExampleSite.Box(page, 0), "HR", "Directory$FilterButton", Search), 0));

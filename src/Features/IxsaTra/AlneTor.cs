@@ -848,7 +848,7 @@ namespace IxsaTra
                                     //reset lower column combos if upper one changed
                                     if (isCascaded)
                                     {
-                                        if ((combonumber < i) || (cascadedNumber < i))
+                                        if ((combonumber < i) || ((cascadedNumber >= 0) && (cascadedNumber < i)))
                                         {
                                             selectedCVal = "";  //reset this value as upper combo has changed
                                             if (trace) { traceLog += "<br>Resetting Cascaded Combo"; }
