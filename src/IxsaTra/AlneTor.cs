@@ -42,6 +42,7 @@ namespace IxsaTra
         private bool encryptEmail = false;
         private SPSite mySite;
         private SPWeb myWeb;
+        private bool myOnline = false;
         private SPList myList;
         private string[] localeString;
         private Button FilterButton = new Button();

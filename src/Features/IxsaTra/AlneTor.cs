@@ -181,7 +181,7 @@ namespace IxsaTra
             if (HttpContext.Current.Request.QueryString["view"] != null)
             { myView = HttpContext.Current.Request.QueryString["view"]; }
             myWeb = null;
-            bool myOnline = false;
+            myOnline = false;
             SPViewScope vScope = SPViewScope.Default;
             int reason = 1;
             int cascadedNumber = -1;
@@ -499,12 +499,6 @@ namespace IxsaTra
                     catch (Exception el) { lit += listName + ": Sharepoint List not found:<br>" + el.Message + "/reason=" + reason; traceLog += "<li>" + el.StackTrace; }  //end of list tray
                 }
                 else if (!vcard) { lit = "No Sharepoint List defined!"; }
-
-                if ((!vcard) && (!string.IsNullOrEmpty(siteName)))
-                {
-                    if (myOnline) { mySite.Dispose(); }
-                    myWeb.Dispose();
-                }
             }
             catch (Exception ez)
             {
@@ -1294,5 +1288,16 @@ namespace IxsaTra
 #endregion assemble table
 #endregion bind grid view
     }
+
+        //the web and site opened for SiteName serve the grid until the page is done with the part
+        protected override void OnUnload(EventArgs e)
+        {
+            if ((myWeb != null) && (!string.IsNullOrEmpty(siteName)))
+            {
+                if (myOnline) { mySite.Dispose(); }
+                myWeb.Dispose();
+            }
+            base.OnUnload(e);
+        }
 }
 }
