@@ -28,7 +28,8 @@ namespace IxsaTra
             string aedebug = HttpContext.Current.Request.QueryString["aedebug"];
             if (!string.IsNullOrEmpty(aedebug))
             {
-                debug = Int32.Parse(aedebug);
+                int level;
+                if (Int32.TryParse(aedebug, out level)) { debug = level; }
             }
 
             webPartID = "AESD" + ID;
@@ -209,7 +210,7 @@ namespace IxsaTra
             }
 
 
-            var urlAgent = HttpContext.Current.Request.UserAgent.ToLower();
+            var urlAgent = (HttpContext.Current.Request.UserAgent ?? "").ToLower();
             var urlAgent2 = HttpContext.Current.Request.QueryString["useragent"];
             if (!string.IsNullOrEmpty(urlAgent2))
             {
@@ -997,7 +998,7 @@ namespace IxsaTra
             pageSize = _PageSize;
             if (HttpContext.Current.Request.QueryString["pagesize"] != null)
             {
-                pageSize = Int32.Parse(HttpContext.Current.Request.QueryString["pagesize"]);
+                if (!Int32.TryParse(HttpContext.Current.Request.QueryString["pagesize"], out pageSize)) { pageSize = _PageSize; }
             }
 
             if (!suppressGV)

@@ -62,7 +62,7 @@ namespace IxsaTra
                         {
                             p = i + 1;
                         }
-                        e.Row.Cells[i].Style.Add("vertical-align", "middle");
+                        e.Row.Cells[p].Style.Add("vertical-align", "middle");
                         if (fullTrace) { traceLog = traceLog + "<br>" + columns[i] + "/" + colType[i] ; }
                         string celltext = e.Row.Cells[p].Text;
                         if (columns[i] == AESDImageColumn)

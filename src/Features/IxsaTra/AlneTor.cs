@@ -480,7 +480,7 @@ namespace IxsaTra
                                                 {
                                                     if (trace) { traceLog += "<li>Attachment=" + myItem.Attachments.UrlPrefix + fileName; }
                                                     string fext = fileName.Substring(fileName.LastIndexOf('.')).ToLower();
-                                                    if (".bmp.gif.jpg.png.jpeg.pdf.b64".IndexOf(fext) > 0)
+                                                    if (".bmp.gif.jpg.png.jpeg.pdf.b64".IndexOf(fext) >= 0)
                                                     { Attachments.Add(myItem.Attachments.UrlPrefix + fileName); break; }
 
                                                 }

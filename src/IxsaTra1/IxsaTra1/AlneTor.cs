@@ -220,7 +220,7 @@ namespace IxsaTra
 
                 if (!string.IsNullOrEmpty(groupBy) && (!this.Page.IsPostBack) && _CollapseGroups)
                 {
-                    string browserDetails = HttpContext.Current.Request.UserAgent.ToLower();
+                    string browserDetails = (HttpContext.Current.Request.UserAgent ?? "").ToLower();
                     if (trace) traceLog += "<li>User Agent=" + browserDetails;
                     string code = "";
                     if (SP2010)
