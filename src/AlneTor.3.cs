@@ -998,7 +998,8 @@ namespace IxsaTra
             pageSize = _PageSize;
             if (HttpContext.Current.Request.QueryString["pagesize"] != null)
             {
-                if (!Int32.TryParse(HttpContext.Current.Request.QueryString["pagesize"], out pageSize)) { pageSize = _PageSize; }
+                int size;
+                if (Int32.TryParse(HttpContext.Current.Request.QueryString["pagesize"], out size)) { pageSize = size; }
             }
 
             if (!suppressGV)

@@ -193,7 +193,7 @@ namespace IxsaTra
                                         }
                                         else
                                         {
-                                            string queryS = "&Source=" + System.Web.HttpContext.Current.Request.Url.PathAndQuery.Replace("&","%26").Replace("'", "%27");                                        
+                                            string queryS = "&Source=" + pageURL.Replace("&","%26");                                        
                                             string open = "openItem('/_layouts/15/AEDetailView.aspx?url=" + _sourceServerRelativeUrl + "&itemid=" + id + "&IsDlg=1&IsSPFx=1&ifr=" + ifr + queryS + "&hh=0');";
                                             e.Row.Cells[p].Text = "<a href='#' onclick=\"" + open + "\">" + celltext + "</a>";
                                         }
