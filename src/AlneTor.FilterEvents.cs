@@ -111,16 +111,16 @@ namespace IxsaTra
                 for (int c = 0; c < ccCombo.Items.Count; c++)
                 {
                     ccCombo.SelectedIndex = c;
-                    String _C1 = ccCombo.SelectedItem.ToString();
-                    traceLog = traceLog + "<br>- " + _C1;
+                    String itemText = ccCombo.SelectedItem.ToString();
+                    traceLog = traceLog + "<br>- " + itemText;
 
                     for (int c1 = c + 1; c1 < ccCombo.Items.Count; c1++)
                     {
 
                         ccCombo.SelectedIndex = c1;
-                        String _C2 = ccCombo.SelectedItem.ToString();
+                        String otherText = ccCombo.SelectedItem.ToString();
 
-                        if (_C1 == _C2)
+                        if (itemText == otherText)
                         {
                             ccCombo.Items.RemoveAt(c1);
                             c1--;

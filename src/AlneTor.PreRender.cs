@@ -521,10 +521,10 @@ namespace IxsaTra
                 try
                 {
                     string[] vcards = vCardMappings.Split(',');
-                    string tel1 = vcitem[vcards[0]].ToString(); //LastName
-                    string tel2 = vcitem[vcards[1]].ToString(); //FirstName
-                    vcs.WriteLine("N:" + tel1 + ";" + tel2 + ";;");
-                    vcs.WriteLine("FN:" + tel2 + " " + tel1);
+                    string lastName = vcitem[vcards[0]].ToString();
+                    string firstName = vcitem[vcards[1]].ToString();
+                    vcs.WriteLine("N:" + lastName + ";" + firstName + ";;");
+                    vcs.WriteLine("FN:" + firstName + " " + lastName);
                     for (int v = 0; v < vcards.Length; v++)
                     {
                         lit += "<li>" + v + ":" + vcards[v];
@@ -579,7 +579,7 @@ namespace IxsaTra
                     this.Context.Response.Charset = "";
                     this.Context.Response.ContentEncoding = System.Text.Encoding.UTF8;
                     this.Context.Response.ContentType = "text/x-vCard";
-                    this.Context.Response.AddHeader("content-disposition", "attachment; filename=" + tel2 + "_" + tel1 + "_vCard.vcf");
+                    this.Context.Response.AddHeader("content-disposition", "attachment; filename=" + firstName + "_" + lastName + "_vCard.vcf");
                     this.Context.Response.Write(vcs.ToString());
                     this.Context.Response.Flush();
                     this.Context.Response.End();
@@ -1092,8 +1092,8 @@ namespace IxsaTra
                                 {
                                     myID = myID.Substring(pos + 8);
                                     if (trace) { traceLog += "<li>CascadedComboDataBind=" + sFilter[i] + "|ID=" + myID; }
-                                    int ccc = int.Parse(myID);
-                                    if (ccc > cascadedComboChanged)
+                                    int cascadedIndex = int.Parse(myID);
+                                    if (cascadedIndex > cascadedComboChanged)
                                     {
 
                                         combo[i].DataSource = sds;

@@ -128,7 +128,7 @@ namespace IxsaTra
                 headText.Text = "<p style='margin-top:2px; margin-bottom:3px'>" + headerText.Replace("[NbrRows]", rowCount.ToString()) + "</p>";
             }
 
-            string dummy, s;
+            string printText, s;
 
             if (gvOK || suppressGV)
             {
@@ -151,13 +151,13 @@ namespace IxsaTra
                     {
                         writer.Write("|&nbsp;");
                     }
-                    dummy = "Print Directory";
+                    printText = "Print Directory";
                     if (this.localeString.Length > 5)
                     {
-                        dummy = localeString[5];
+                        printText = localeString[5];
                     }
 
-                    writer.Write("<a class='ms-addnew' ID='print' href='javascript:printCalendar(\"AEEDgrid\");'>" + dummy + "</a>&nbsp;&nbsp;");
+                    writer.Write("<a class='ms-addnew' ID='print' href='javascript:printCalendar(\"AEEDgrid\");'>" + printText + "</a>&nbsp;&nbsp;");
                     if (chromeBrowser)
                     {
                         lit += "<script type='text/javascript'>\r\n" +

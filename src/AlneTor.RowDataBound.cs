@@ -445,16 +445,16 @@ namespace IxsaTra
                                     }
                                     else if (celltext.Contains("@") && celltext.Contains(".") && !celltext.Contains(" ") && celltext.Length < 50)
                                     {
-                                        string ssp = "";
+                                        string emailIcon = "";
                                         if (SPVersion >= 15)
                                         {
-                                            ssp = "/_layouts/15/images/IxsaTra/email.png";
+                                            emailIcon = "/_layouts/15/images/IxsaTra/email.png";
                                         }
                                         else
                                         {
-                                            ssp = this.Page.ClientScript.GetWebResourceUrl(this.GetType(), "IxsaTra.email.png");
+                                            emailIcon = this.Page.ClientScript.GetWebResourceUrl(this.GetType(), "IxsaTra.email.png");
                                         }
-                                        string showemail = "<img src='" + ssp + "' hspace=9 border=0>";
+                                        string showemail = "<img src='" + emailIcon + "' hspace=9 border=0>";
                                         if (showPlainEmail)
                                         {
                                             showemail = celltext;
