@@ -959,8 +959,7 @@ namespace IxsaTra
                         int p = szWhere.LastIndexOf(logfield);
                         if (p > 0)
                         {
-                            int l = 5; if (useOrFilters) { l = 4; }
-                            szWhere = szWhere.Remove(p, l);
+                            szWhere = szWhere.Remove(p, logfield.Length);
                         }
 
                         for (int j = 0; j < (cnter - 1); j++)

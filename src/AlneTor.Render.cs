@@ -12,7 +12,6 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.Administration;
 
-using IxsaTra;
 namespace IxsaTra
 {
     public partial class AlneTor : WebPart
@@ -103,7 +102,6 @@ namespace IxsaTra
         private string ifr = "";
         private string myFieldValue = "";
 
-        #region method
         protected override void RenderContents(HtmlTextWriter writer)
         {
 
@@ -355,6 +353,5 @@ namespace IxsaTra
 
             return;
         }
-        #endregion
     } // class
 }

@@ -496,8 +496,7 @@ namespace IxsaTra
                                         DateTime txtDT;
                                         if (DateTime.TryParse(celltext, out txtDT))
                                         {
-                                            DateTime dte2 = DateTime.Now;
-                                            string delta = SPUtility.TimeDeltaAsString(txtDT, dte2);
+                                            string delta = SPUtility.TimeDeltaAsString(txtDT, DateTime.Now);
                                             if (delta == "No Date")
                                             {
                                                 delta = "Today";
@@ -519,7 +518,7 @@ namespace IxsaTra
                                             {
                                                 himg = " height=" + thumbHeight;
                                             }
-                                            e.Row.Cells[p].Text = "<img class=AESDimage border=0 src='" + celltext + "'" + himg + picSty + ">"; ;
+                                            e.Row.Cells[p].Text = "<img class=AESDimage border=0 src='" + celltext + "'" + himg + picSty + ">";
                                         }
                                     }
                                     else if (formats[i].StartsWith("=lookup"))
@@ -608,7 +607,7 @@ namespace IxsaTra
                                                 {
                                                     himg =  " height=" + thumbHeight;
                                                 }
-                                                addString = "<img class=AESDimage src='" + celltext + @"' border=0 title='Photo'" + himg + picSty + ">"; ;
+                                                addString = "<img class=AESDimage src='" + celltext + @"' border=0 title='Photo'" + himg + picSty + ">";
                                             }
                                             else if (addString.StartsWith("@"))        //RegExp to remove text
                                             {
@@ -712,7 +711,6 @@ namespace IxsaTra
                                     }
                                     else if (celltext.StartsWith("string;#"))
                                     {
-                                        int pos = celltext.IndexOf(";#");
                                         celltext = celltext.Replace("&lt;", "<");
                                         celltext = celltext.Replace("&gt;", ">");
                                         e.Row.Cells[p].Text = celltext.Substring(celltext.IndexOf(";#") + 2);
@@ -745,8 +743,7 @@ namespace IxsaTra
                                         }
                                         if (formats[i].StartsWith("@"))
                                         {
-                                            string itemID = lookupId;
-                                            e.Row.Cells[p].Text = "<a href='" + listViewUrl + "?ID=" + itemID + "'>" + celltext + "</a>";
+                                            e.Row.Cells[p].Text = "<a href='" + listViewUrl + "?ID=" + lookupId + "'>" + celltext + "</a>";
                                         }
                                         else
                                         {

@@ -374,8 +374,7 @@ namespace IxsaTra
 
             arrayList.Add(myedit);
 
-            EditorPartCollection collection = new EditorPartCollection(arrayList);
-            return collection;
+            return new EditorPartCollection(arrayList);
         }
 
         void Export_Click(object sender, EventArgs e)
