@@ -3,7 +3,7 @@ using Xunit;
 
 namespace IxsaTra.Tests
 {
-    // J1: the directory itself.
+    // The directory itself.
     [Collection("site")]
     public class DirectoryTests
     {

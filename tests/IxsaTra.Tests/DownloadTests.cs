@@ -5,7 +5,7 @@ using Xunit;
 
 namespace IxsaTra.Tests
 {
-    // J12 export to CSV, J13 vCard.
+    // Export to CSV, vCard.
     [Collection("site")]
     public class DownloadTests
     {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace IxsaTra.Tests
 {
-    // J4 text search, J5 drop-down filters, J6 cascaded drop-downs, J7 fixed and connected filters.
+    // Text search, drop-down filters, cascaded drop-downs, fixed and connected filters.
     [Collection("site")]
     public class FilterTests
     {

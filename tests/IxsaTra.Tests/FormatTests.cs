@@ -3,7 +3,7 @@ using Xunit;
 
 namespace IxsaTra.Tests
 {
-    // J2 column formats, J3 pictures, J14 page links.
+    // Column formats, pictures, page links.
     [Collection("site")]
     public class FormatTests
     {

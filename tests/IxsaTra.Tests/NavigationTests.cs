@@ -3,7 +3,7 @@ using Xunit;
 
 namespace IxsaTra.Tests
 {
-    // J8 A–Z index, J9 sorting, J10 paging, J11 grouping.
+    // A–Z index, sorting, paging, grouping.
     [Collection("site")]
     public class NavigationTests
     {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace IxsaTra.Tests
 {
-    // J15 views and other sites, J16 tool pane, J17 licence notice, J18 options and diagnostics.
+    // Views and other sites, tool pane, licence notice, options and diagnostics.
     [Collection("site")]
     public class SettingsTests
     {
