@@ -1184,7 +1184,7 @@ namespace IxsaTra
                                 if (!(bool)av[i])
                                 {
                                     if (semiadded) { Context.Response.Write(sep); }
-                                    aval = r.Cells[i].Text.ToString();
+                                    aval = r.Cells[i].Text;
 
 
                                     if (sep != ";") { aval = aval.Replace(sep, ""); }
